@@ -6,6 +6,7 @@ using System.IO;
 using System.Windows;
 using System.Windows.Controls;
 using ReflectionStudio.Core;
+using Events = ReflectionStudio.Core.Events;
 namespace WPFExcelReport
 {
     class ALVOTOReport : BaseReport
