@@ -26,5 +26,14 @@ namespace WPFExcelReport.Tests
 
             Assert.Empty(ds.Tables["ABPOS"].Rows);
         }
+
+        [Fact]
+        public void GetABPOS_only_logs_a_statement_that_fails_and_gives_an_empty_set()
+        {
+            ALVOTOData data = NewData();
+            data.proxy = new IntexReptServBLClient(ConnectionString + ";Database=nosuchdb");
+
+            Assert.Empty(data.GetABPOS(UIRow("AA", "000123")).Tables);
+        }
     }
 }

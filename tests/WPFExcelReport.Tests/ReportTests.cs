@@ -73,10 +73,12 @@ namespace WPFExcelReport.Tests
             Assert.Equal(new[] { "预缩", "超喂", "5 %" }, new[] { Cell(sheet, 11, 1), Cell(sheet, 11, 5), Cell(sheet, 11, 13) });
         }
 
-        [Fact]
-        public void Layout_1_writes_the_process_sheet()
+        [Theory]
+        [InlineData("1", "整理工艺AA000123001", "AB05TECH")]
+        [InlineData("3", "机台工艺卡AA000123001", "AB05MACHINE")]
+        public void Layouts_1_and_3_write_the_process_sheet_and_the_machine_card(string layout, string title, string standard)
         {
-            ISheet sheet = Report("1", "整理工艺AA000123001", "AB05TECH");
+            ISheet sheet = Report(layout, title, standard);
 
             Assert.Equal(new[] { "AA-123", "ART1", today, "全棉平纹", "COLOR-BLUE定型-温度/190" },
                 new[] { Cell(sheet, 4, 5), Cell(sheet, 4, 19), Cell(sheet, 4, 33), Cell(sheet, 6, 5), Cell(sheet, 32, 1) });
@@ -90,16 +92,6 @@ namespace WPFExcelReport.Tests
 
             Assert.Equal(new[] { "AA-123", "ART1", today, "149-150", "40支棉纱", "2.5~3.5", "全棉平纹", "COLOR-BLUE定型-温度/190" },
                 new[] { Cell(sheet, 4, 5), Cell(sheet, 4, 18), Cell(sheet, 4, 36), Cell(sheet, 5, 5), Cell(sheet, 5, 16), Cell(sheet, 5, 32), Cell(sheet, 6, 5), Cell(sheet, 23, 1) });
-            AssertSteps(sheet);
-        }
-
-        [Fact]
-        public void Layout_3_writes_the_machine_card()
-        {
-            ISheet sheet = Report("3", "机台工艺卡AA000123001", "AB05MACHINE");
-
-            Assert.Equal(new[] { "AA-123", "ART1", today, "全棉平纹", "COLOR-BLUE定型-温度/190" },
-                new[] { Cell(sheet, 4, 5), Cell(sheet, 4, 19), Cell(sheet, 4, 33), Cell(sheet, 6, 5), Cell(sheet, 32, 1) });
             AssertSteps(sheet);
         }
     }
