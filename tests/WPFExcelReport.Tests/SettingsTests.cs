@@ -8,10 +8,10 @@ namespace WPFExcelReport.Tests
     {
         private readonly ALVOTOData data = NewData();
 
-        /// <summary>The order query's ABPOS row of position pos of order AA-000123.</summary>
-        private DataRow Position(string pos)
+        /// <summary>The order query's ABPOS row of position pos, of order AA-000123 unless named.</summary>
+        private DataRow Position(string pos, string KRS = "AA", string LFD = "000123")
         {
-            return data.GetABPOS(UIRow("AA", "000123")).Tables["ABPOS"].Select("ABPAUFPOS = '" + pos + "'")[0];
+            return data.GetABPOS(UIRow(KRS, LFD)).Tables["ABPOS"].Select("ABPAUFPOS = '" + pos + "'")[0];
         }
 
         private static string[] Settings(DataSet ds, string table)
@@ -59,9 +59,7 @@ namespace WPFExcelReport.Tests
         [Fact]
         public void GetABE_takes_ABEIWERTX_in_the_place_of_ABEWERTX_where_it_is_not_blank()
         {
-            DataRow dwABP = data.GetABPOS(UIRow("BB", "000456")).Tables["ABPOS"].Rows[0];
-
-            DataSet ds = data.GetABE(dwABP);
+            DataSet ds = data.GetABE(Position("001", "BB", "000456"));
 
             Assert.Equal(new[] { "010 定型 温度 176 度", "010 定型 车速 35 m/min", "020 预缩 超喂 6 %" }, Settings(ds, "ABE"));
         }
@@ -76,7 +74,7 @@ namespace WPFExcelReport.Tests
             setUI.Merge(data.GetABFOLGE(Position("001")));
             setUI.Merge(data.GetABARTE(Position("001")));
             DataSet setDB = new DataSet();
-            setDB.Merge(data.GetABE(data.GetABPOS(UIRow("BB", "000456")).Tables["ABPOS"].Rows[0]));
+            setDB.Merge(data.GetABE(Position("001", "BB", "000456")));
             DataSet setREPORT = new DataSet();
             setREPORT.Merge(setUI);
             setREPORT.Merge(setDB);
