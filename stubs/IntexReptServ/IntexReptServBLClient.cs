@@ -13,7 +13,9 @@ public class IntexReptServBLClient
 
     public IntexReptServBLClient(string connectionString)
     {
-        this.connectionString = connectionString;
+        // Oracle's NUMBER is decimal and turns 3.8 into the text 3.8; a double precision comes out
+        // as 3.8000000000000003 unless extra_float_digits is 0, which gives 15 significant digits.
+        this.connectionString = new NpgsqlConnectionStringBuilder(connectionString) { Options = "-c extra_float_digits=0" }.ConnectionString;
     }
 
     /// <summary>

@@ -52,11 +52,11 @@ namespace WPFExcelReport.Tests
             Setting("BB", "000456", "001", "010", "0001", "MOD1", "001", "175", "176");
             Setting("BB", "000456", "001", "010", "0001", "MOD1", "002", "35", "   ");
             Setting("BB", "000456", "001", "020", "0001", "MOD2", "001", "6", "");
-            Insert("vaart", "00", "ART1", 15000.0);
+            Insert("vaart", "00", "ART1", 14970.0);
             Insert("txtind", "00", "VAD", "P1", "00000ART1");
             Insert("txtkon", "00", "P1", Stored("40支棉纱"));
             Insert("qpzuord", "00", "Q", "001", "F", "ART1");
-            Insert("qpstep", "00", "Q", "001", "SS13", 3000.0, -500.0, 500.0);
+            Insert("qpstep", "00", "Q", "001", "SS13", 4000.0, -200.0, 300.0);
         }
 
         /// <summary>Text as the database stores it: its GB2312 bytes read as ISO-8859-1.</summary>

@@ -90,7 +90,7 @@ namespace WPFExcelReport.Tests
         {
             ISheet sheet = Report("2", "生产样工艺卡AA000123001", "AB05PS");
 
-            Assert.Equal(new[] { "AA-123", "ART1", today, "149-150", "40支棉纱", "2.5~3.5", "全棉平纹", "COLOR-BLUE定型-温度/190" },
+            Assert.Equal(new[] { "AA-123", "ART1", today, "148.7-149.7", "40支棉纱", "3.8~4.3", "全棉平纹", "COLOR-BLUE定型-温度/190" },
                 new[] { Cell(sheet, 4, 5), Cell(sheet, 4, 18), Cell(sheet, 4, 36), Cell(sheet, 5, 5), Cell(sheet, 5, 16), Cell(sheet, 5, 32), Cell(sheet, 6, 5), Cell(sheet, 23, 1) });
             AssertSteps(sheet);
         }
