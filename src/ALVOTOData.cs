@@ -352,11 +352,11 @@ namespace WPFExcelReport
                 string __strABFAUFLFD = dwABARTE["ABEAUFLFD"].ToString().Trim();
                 {
                     OracleCommand withBlock = OracleDB.CreateCommand();
-                    // Every setting of the target order (all positions, step number not '000')
-                    // gets the largest value found in the source position for the same model and
-                    // setting number, on a step whose machine group, machine and type match the
-                    // target's step. If no source row matches, the subquery returns no row and
-                    // Oracle sets both columns to NULL for that target row.
+                    // Every version '0001' setting of the target order (all positions, step number
+                    // not '000') gets the largest value found in the source position for the same
+                    // model and setting number, on a step whose machine group, machine and type
+                    // match the target's step. If no source row matches, the subquery returns no
+                    // row and Oracle sets both columns to NULL for that target row.
                     withBlock.CommandText = "UPDATE ABARTE T " + "  SET (T.ABEWERTX,T.ABEWERTN) =("
                                             + "  SELECT MAX(NVL(TRIM(A.ABEIWERTX),A.ABEWERTX)) AS ABEWERTX,"
                                             +
@@ -377,12 +377,14 @@ namespace WPFExcelReport
                                             + "  AND X.ABFAUFLFD = :ABFAUFLFD)" +
                                             "  WHERE T.ABEAUFKRS = :ABFAUFKRS "
                                             + "  AND T.ABEAUFLFD = :ABFAUFLFD "
-                                            + "   AND T.ABEEINSTNR <>'000' ";
+                                            + "   AND T.ABEEINSTNR <>'000' "
+                                            + "   AND T.ABEAEVOR = :ABEAEVOR ";
                     withBlock.Parameters.Add("ABEAUFKRS", OracleType.NVarChar).Value = __strABEAUFKRS;
                     withBlock.Parameters.Add("ABEAUFLFD", OracleType.NVarChar).Value = __strABEAUFLFD;
                     withBlock.Parameters.Add("ABEAUFPOS", OracleType.NVarChar).Value = __strABEAUFPOS;
                     withBlock.Parameters.Add("ABFAUFKRS", OracleType.NVarChar).Value = __strABFAUFKRS;
                     withBlock.Parameters.Add("ABFAUFLFD", OracleType.NVarChar).Value = __strABFAUFLFD;
+                    withBlock.Parameters.Add("ABEAEVOR", OracleType.NVarChar).Value = "0001";
                     Connect2Proxy(withBlock);
                 }
             }
@@ -429,15 +431,16 @@ namespace WPFExcelReport
                         // cleared before the new ones are added. Without this, parameters would
                         // pile up across iterations.
                         withBlock.Parameters.Clear();
-                        // Rows are matched on the full key of order, position, step, model and
-                        // setting number, so each report row updates at most the one setting it
-                        // was read from.
+                        // Rows are matched on the full key of order, position, step, version
+                        // '0001' (the only one read), model and setting number, so each report row
+                        // updates at most the one setting it was read from.
                         withBlock.CommandText = "UPDATE ABARTE SET " + "  ABEWERTX = :ABEWERTX"
                                                 + "," + "  ABEWERTN = :ABEWERTN "
                                                 + "  WHERE ABEAUFKRS = :ABEAUFKRS "
                                                 + "  AND ABEAUFLFD = :ABEAUFLFD "
                                                 + "  AND ABEAUFPOS = :ABEAUFPOS "
                                                 + "  AND ABEAFOLGE = :ABEAFOLGE "
+                                                + "  AND ABEAEVOR = :ABEAEVOR "
                                                 + "  AND ABEMODNR = :ABEMODNR "
                                                 + "  AND ABEEINSTNR = :ABEEINSTNR ";
                         withBlock.Parameters.Add("ABEWERTX", OracleType.NVarChar).Value = __strABEWERTX;
@@ -446,6 +449,7 @@ namespace WPFExcelReport
                         withBlock.Parameters.Add("ABEAUFLFD", OracleType.NVarChar).Value = __strABEAUFLFD;
                         withBlock.Parameters.Add("ABEAUFPOS", OracleType.NVarChar).Value = __strABEAUFPOS;
                         withBlock.Parameters.Add("ABEAFOLGE", OracleType.NVarChar).Value = __strABEAFOLGE;
+                        withBlock.Parameters.Add("ABEAEVOR", OracleType.NVarChar).Value = "0001";
                         withBlock.Parameters.Add("ABEMODNR", OracleType.NVarChar).Value = __strABEMODNR;
                         withBlock.Parameters.Add("ABEEINSTNR", OracleType.NVarChar).Value = __strABEEINSTNR;
                         // Each row is its own statement with no transaction around the loop. If

@@ -419,8 +419,8 @@ namespace WPFExcelReport
                 filenamePath = filename;
                 finalFileName = this.CreateFile(ordernumer);
                 // File.Move fails if the target exists, so an older report for the same order is
-                // deleted first.
-                if (File.Exists(filenamePath))
+                // deleted first, once a new workbook is there to replace it.
+                if (File.Exists(filenamePath) && File.Exists(finalFileName))
                 {
                     File.Delete(filenamePath);
                 }
@@ -447,9 +447,9 @@ namespace WPFExcelReport
         }
 
         /// <summary>
-        /// Returns the path of the saved workbook, or an empty string if opening the template
-        /// failed before FileName was read. Errors in filling are logged inside the layout methods,
-        /// so the file is still saved.
+        /// Returns the path of the saved workbook, or an empty string if opening the template or
+        /// saving failed. Errors in filling are logged inside the layout methods, so the file is
+        /// still saved. The workbook is closed either way.
         /// </summary>
         private string CreateFile(string orderno)
         {
@@ -475,7 +475,7 @@ namespace WPFExcelReport
                 string title = orderno; string AUFK_KUNNR_AG = "";
                 this.exAgent.Open(this.TemplatePath);
                 this.exAgent.Company = strCompany; this.exAgent.strExcelFile = strExcelFile;
-                exAgent.CreateNewSheet(orderno + ".xls", this.Standard, title, version, AUFK_KUNNR_AG); file = exAgent.FileName;
+                exAgent.CreateNewSheet(orderno + ".xls", this.Standard, title, version, AUFK_KUNNR_AG);
                 // The layout methods write to whichever sheet is current, so sheet 1 must be
                 // selected before they run.
                 exAgent.SetCurrentSheet(1);
@@ -491,11 +491,15 @@ namespace WPFExcelReport
                 {
                     AB05MACHINE(this.dsSource);
                 }
-                exAgent.Save(string.Empty); exAgent.Close();
+                exAgent.Save(string.Empty); file = exAgent.FileName;
             }
             catch (Exception ex)
             {
                 Events.Tracer.Error(ex.StackTrace, ex);
+            }
+            finally
+            {
+                exAgent.Close();
             }
             return file;
         }

@@ -82,9 +82,12 @@ namespace WPFExcelReport
             }
         }
 
+        /// <summary>
+        /// Lets go of the workbook, if Open got one.
+        /// </summary>
         public void Close()
         {
-            workbook.Close();
+            workbook?.Close();
             workbook = null;
             sheet = null;
         }

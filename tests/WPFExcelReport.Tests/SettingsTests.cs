@@ -21,6 +21,12 @@ namespace WPFExcelReport.Tests
                 .ToArray();
         }
 
+        /// <summary>ABEWERTX of AA-000123 001's temperature at step 010 under ABEAEVOR version.</summary>
+        private static object Temperature(string version)
+        {
+            return Run("SELECT abewertx FROM abarte WHERE abeaufkrs = 'AA' AND abeaufpos = '001' AND abeafolge = '010' AND abeeinstnr = '001' AND abeaevor = $1", version);
+        }
+
         [Fact]
         public void GetABFOLGE_gives_the_steps_of_the_position_in_step_order()
         {
@@ -84,6 +90,7 @@ namespace WPFExcelReport.Tests
             string[] copied = { "010 定型 温度 176 度", "010 定型 车速 35 m/min", "020 预缩 超喂 6 %" };
             Assert.Equal(copied, Settings(data.GetABARTE(Position("001")), "ABARTE"));
             Assert.Equal(copied, Settings(data.GetABARTE(Position("002")), "ABARTE"));
+            Assert.Equal("777", Temperature("0002"));
         }
 
         [Fact]
@@ -99,7 +106,8 @@ namespace WPFExcelReport.Tests
             DataSet ds = data.GetABARTE(Position("001"));
             Assert.Equal(new[] { "010 定型 温度 200 度", "010 定型 车速 30 m/min", "020 预缩 超喂 1234567890123456 %" }, Settings(ds, "ABARTE"));
             Assert.All(Column(ds, "ABARTE", "ABEWERTN"), value => Assert.Equal("0000000000000000", value));
-            Assert.Equal("200             ", Run("SELECT abewertx FROM abarte WHERE abeaufkrs = 'AA' AND abeaufpos = '001' AND abeafolge = '010' AND abeeinstnr = '001' AND abeaevor = '0001'"));
+            Assert.Equal("200             ", Temperature("0001"));
+            Assert.Equal("777", Temperature("0002"));
         }
     }
 }
