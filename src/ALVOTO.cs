@@ -32,7 +32,7 @@ namespace WPFExcelReport {
 
         public System.Data.DataRow dwABPOS;
 
-        public System.Data.DataRow dwABFLOGE;
+        public System.Data.DataRow dwABFOLGE;
 
         public System.Data.DataRow dwABP;
         
@@ -111,7 +111,7 @@ namespace WPFExcelReport {
         private void btnQuery_Click(object sender, System.EventArgs e) {
             try {
                 System.Data.DataSet dsResult = new System.Data.DataSet();
-                ReflectionStudio.Core.Helpers.LongOperation long1 = new ReflectionStudio.Core.Helpers.LongOperation(this, "读取符合条件的记录");
+                ReflectionStudio.Core.Helpers.LongOperation longOperation = new ReflectionStudio.Core.Helpers.LongOperation(this, "读取符合条件的记录");
                 try {
                     // All three sets are emptied first so rows from the previous order don't stay
                     // mixed with the new result.
@@ -155,8 +155,8 @@ namespace WPFExcelReport {
                     // a click.
                     this.ABPOSDg.Items.MoveCurrentToFirst();
                 } finally {
-                    if((long1 != null)) {
-                        long1.Dispose();
+                    if(longOperation != null) {
+                        longOperation.Dispose();
                     }
                 }
             } catch (System.Exception ex) {
@@ -199,9 +199,9 @@ namespace WPFExcelReport {
         }
         
         /// <summary>
-        /// Bound to the LFD box: pressing Enter there runs the order query.
+        /// Pressing Enter in the LFD box runs the order query.
         /// </summary>
-        private void txtART_KeyUp(object sender, System.Windows.Input.KeyEventArgs e) {
+        private void txtLFD_KeyUp(object sender, System.Windows.Input.KeyEventArgs e) {
             if(e.Key != System.Windows.Input.Key.Return) {
                 return;
             }
@@ -281,7 +281,7 @@ namespace WPFExcelReport {
         /// </summary>
         private void ReloadABFOLGE(System.Data.DataRow dwABPOS) {
             System.Data.DataSet dsResult = new System.Data.DataSet();
-            if((this.setUI.Tables.Contains("ABFOLGE") == true)) {
+            if(this.setUI.Tables.Contains("ABFOLGE")) {
                 this.setUI.Tables.Remove("ABFOLGE");
                 setUI.AcceptChanges();
             }
@@ -293,8 +293,8 @@ namespace WPFExcelReport {
         private void ABFOLGEDg_SelectionChanged(object sender, System.Windows.Controls.SelectionChangedEventArgs e) {
             try {
                 if(e.AddedItems.Count == 0) return;
-                this.dwABFLOGE = (e.AddedItems[0] as System.Data.DataRowView).Row;
-                this.tbFOLGE.Text = this.dwABFLOGE["ABFAFOLGE"].ToString();
+                this.dwABFOLGE = (e.AddedItems[0] as System.Data.DataRowView).Row;
+                this.tbFOLGE.Text = this.dwABFOLGE["ABFAFOLGE"].ToString();
             } catch (System.Exception ex) {
                 ReflectionStudio.Core.Events.Tracer.Error(ex.StackTrace, ex);
             }
@@ -305,7 +305,7 @@ namespace WPFExcelReport {
         /// </summary>
         private void ReloadABE(System.Data.DataRow dwABPOS) {
             System.Data.DataSet dsResult = new System.Data.DataSet();
-            if((this.setDB.Tables.Contains("ABE") == true)) {
+            if(this.setDB.Tables.Contains("ABE")) {
                 this.setDB.Tables.Remove("ABE");
                 setDB.AcceptChanges();
             }
@@ -336,7 +336,7 @@ namespace WPFExcelReport {
         /// </summary>
         private void ReloadABARTE(System.Data.DataRow dwABPOS) {
             System.Data.DataSet dsResult = new System.Data.DataSet();
-            if((this.setUI.Tables.Contains("ABARTE") == true)) {
+            if(this.setUI.Tables.Contains("ABARTE")) {
                 this.setUI.Tables.Remove("ABARTE");
                 setUI.AcceptChanges();
             }
@@ -352,7 +352,7 @@ namespace WPFExcelReport {
         private void btnQueryTech_Click(object sender, System.Windows.RoutedEventArgs e) {
             try {
                 System.Data.DataSet dsResult = new System.Data.DataSet();
-                ReflectionStudio.Core.Helpers.LongOperation long1 = new ReflectionStudio.Core.Helpers.LongOperation(this, "读取符合条件的记录");
+                ReflectionStudio.Core.Helpers.LongOperation longOperation = new ReflectionStudio.Core.Helpers.LongOperation(this, "读取符合条件的记录");
                 try {
                     this.setDB.Clear();
                     this.setDB.AcceptChanges();
@@ -396,8 +396,8 @@ namespace WPFExcelReport {
                     this.ABPDg.DataContext = this.setDB.Tables["ABP"];
                     this.ABPDg.Items.MoveCurrentToFirst();
                 } finally {
-                    if((long1 != null)) {
-                        long1.Dispose();
+                    if(longOperation != null) {
+                        longOperation.Dispose();
                     }
                 }
             } catch (System.Exception ex) {
