@@ -55,14 +55,14 @@ namespace WPFExcelReport
         /// empty table throws and is only logged, leaving the sheet unfilled. Detail rows start at
         /// sheet row 10 and are placed by the pairing rules below.
         /// </summary>
-        public void AB05TECH(DataSet setSoruce)
+        public void AB05TECH(DataSet setSource)
         {
             try
             {
                 int rowNo = 0;
                 int colNo = 0;
 
-                DataTable dtSource = setSoruce.Tables["ABPOS"];
+                DataTable dtSource = setSource.Tables["ABPOS"];
                 DataRow dr = dtSource.Rows[0];
                 // ABEAUFLFD is parsed as a number so leading zeros drop, e.g. "000123" gives order
                 // "XX-123". A non-numeric value throws and aborts the whole fill.
@@ -85,7 +85,7 @@ namespace WPFExcelReport
                 string ABEWERTXContent = "";
                 string StepContent = "";
                 string AMEBEZContent = "";
-                string TMEBEZContent = "";
+                string PrevABFAFOLGEContent = "";
                 string AMEMASSContent = "";
                 string ABFAFOLGEContent = "";
 
@@ -104,7 +104,7 @@ namespace WPFExcelReport
                     // of the same step, so no step label is written; rows are assumed sorted so
                     // that entries of one step are adjacent. The first row never matches because
                     // the previous value starts empty, unless ABFAFOLGE is itself empty.
-                    if (ABFAFOLGEContent == TMEBEZContent) // 该步骤有多条记录
+                    if (ABFAFOLGEContent == PrevABFAFOLGEContent) // 该步骤有多条记录
                     {
                         blFirstRow = 0;
                         // blSecondRow == 0 means the left pair (columns 5 and 13) of the current
@@ -156,9 +156,8 @@ namespace WPFExcelReport
                             blSecondRow = 1;
                         }
                     }
-                    // Remembers this row's ABFAFOLGE for the comparison on the next row; despite
-                    // its name TMEBEZContent holds the step key, not AMEBEZ.
-                    TMEBEZContent = ABFAFOLGEContent;
+                    // Remembers this row's ABFAFOLGE for the comparison on the next row.
+                    PrevABFAFOLGEContent = ABFAFOLGEContent;
 
                 }
             }
@@ -173,14 +172,14 @@ namespace WPFExcelReport
         /// several header cells sit at other columns, and the remark row is 23, leaving fewer rows
         /// for details.
         /// </summary>
-        public void AB05PS(DataSet setSoruce)
+        public void AB05PS(DataSet setSource)
         {
             try
             {
                 int rowNo = 0;
                 int colNo = 0;
 
-                DataTable dtSource = setSoruce.Tables["ABPOS"];
+                DataTable dtSource = setSource.Tables["ABPOS"];
                 DataRow dr = dtSource.Rows[0];
                 
                 string order = dr["ABEAUFKRS"].ToString().Trim() + "-" + Convert.ToInt64(dr["ABEAUFLFD"].ToString().Trim());
@@ -204,7 +203,7 @@ namespace WPFExcelReport
                 string ABEWERTXContent = "";
                 string StepContent = "";
                 string AMEBEZContent = "";
-                string TMEBEZContent = "";
+                string PrevABFAFOLGEContent = "";
                 string AMEMASSContent = "";
                 string ABFAFOLGEContent = "";
 
@@ -219,7 +218,7 @@ namespace WPFExcelReport
                     AMEBEZContent = drDetail["AMEBEZ"].ToString().Trim();
                     ABEWERTXContent = drDetail["ABEWERTX"].ToString().Trim();
                     AMEMASSContent = drDetail["AMEMASS"].ToString().Trim();
-                    if (ABFAFOLGEContent == TMEBEZContent) // 该步骤有多条记录
+                    if (ABFAFOLGEContent == PrevABFAFOLGEContent) // 该步骤有多条记录
                     {
                         blFirstRow = 0;
                         if (blSecondRow == 0)
@@ -257,7 +256,7 @@ namespace WPFExcelReport
                             blSecondRow = 1;
                         }
                     }
-                    TMEBEZContent = ABFAFOLGEContent;
+                    PrevABFAFOLGEContent = ABFAFOLGEContent;
 
                 }
             }
@@ -271,14 +270,14 @@ namespace WPFExcelReport
         /// Layout 3: cell positions are identical to AB05TECH; only the sheet standard name chosen
         /// in CreateFile differs.
         /// </summary>
-        public void AB05MACHINE(DataSet setSoruce)
+        public void AB05MACHINE(DataSet setSource)
         {
             try
             {
                 int rowNo = 0;
                 int colNo = 0;
 
-                DataTable dtSource = setSoruce.Tables["ABPOS"];
+                DataTable dtSource = setSource.Tables["ABPOS"];
                 DataRow dr = dtSource.Rows[0];
                 string order = dr["ABEAUFKRS"].ToString().Trim() + "-" + Convert.ToInt64(dr["ABEAUFLFD"].ToString().Trim());
                 string part = dr["ABPART"].ToString().Trim();
@@ -295,7 +294,7 @@ namespace WPFExcelReport
                 string ABEWERTXContent = "";
                 string StepContent = "";
                 string AMEBEZContent = "";
-                string TMEBEZContent = "";
+                string PrevABFAFOLGEContent = "";
                 string AMEMASSContent = "";
                 string ABFAFOLGEContent = "";
 
@@ -310,7 +309,7 @@ namespace WPFExcelReport
                     AMEBEZContent = drDetail["AMEBEZ"].ToString().Trim();
                     ABEWERTXContent = drDetail["ABEWERTX"].ToString().Trim();
                     AMEMASSContent = drDetail["AMEMASS"].ToString().Trim();
-                    if (ABFAFOLGEContent == TMEBEZContent) // 该步骤有多条记录
+                    if (ABFAFOLGEContent == PrevABFAFOLGEContent) // 该步骤有多条记录
                     {
                         blFirstRow = 0;
                         if (blSecondRow == 0)
@@ -348,7 +347,7 @@ namespace WPFExcelReport
                             blSecondRow = 1;
                         }
                     }
-                    TMEBEZContent = ABFAFOLGEContent;
+                    PrevABFAFOLGEContent = ABFAFOLGEContent;
 
                 }
             }
@@ -378,20 +377,20 @@ namespace WPFExcelReport
                 string ABEAUFPOS = dr["ABEAUFPOS"].ToString().Trim();
                 // Order number is the raw concatenation of the three key fields without trimming
                 // leading zeros, unlike the sheet's header text.
-                string ordernumer = ABEAUFKRS + ABEAUFLFD + ABEAUFPOS;
+                string ordernumber = ABEAUFKRS + ABEAUFLFD + ABEAUFPOS;
                 
                 string title = "";
                 if (LAYOUTTYPE == "1")
                 {
-                    title = "整理工艺" + ordernumer;
+                    title = "整理工艺" + ordernumber;
                 }
                 if (LAYOUTTYPE == "2")
                 {
-                    title = "生产样工艺卡" + ordernumer;
+                    title = "生产样工艺卡" + ordernumber;
                 }
                 if (LAYOUTTYPE == "3")
                 {
-                    title = "机台工艺卡" + ordernumer;
+                    title = "机台工艺卡" + ordernumber;
                 }
                 
                 //检查是否打印过
@@ -408,23 +407,20 @@ namespace WPFExcelReport
         /// Builds the workbook, then moves it to destfolder under the title name, replacing any
         /// existing file of that name. KRS, year and month are not used here.
         /// </summary>
-        private void ServerShareFile(string KRS, string year, string month, string ordernumer, string fileType)
+        private void ServerShareFile(string KRS, string year, string month, string title, string fileType)
         {
-            string filenamePath;
             string finalFileName = "";
-            string orderno = ordernumer;
             try
             {
-                filename = destfolder + "\\" + orderno + ".xls";
-                filenamePath = filename;
-                finalFileName = this.CreateFile(ordernumer);
+                filename = destfolder + "\\" + title + ".xls";
+                finalFileName = this.CreateFile(title);
                 // File.Move fails if the target exists, so an older report for the same order is
                 // deleted first, once a new workbook is there to replace it.
-                if (File.Exists(filenamePath) && File.Exists(finalFileName))
+                if (File.Exists(filename) && File.Exists(finalFileName))
                 {
-                    File.Delete(filenamePath);
+                    File.Delete(filename);
                 }
-                File.Move(finalFileName, filenamePath);
+                File.Move(finalFileName, filename);
                 if (fileType == "OpenExcel")
                 {
                     // Opening is optional; only the exact value "OpenExcel" triggers it.
@@ -451,7 +447,7 @@ namespace WPFExcelReport
         /// saving failed. Errors in filling are logged inside the layout methods, so the file is
         /// still saved. The workbook is closed either way.
         /// </summary>
-        private string CreateFile(string orderno)
+        private string CreateFile(string title)
         {
             string file = "";
             try
@@ -472,10 +468,10 @@ namespace WPFExcelReport
                         break;
                 }
                 string version ="";
-                string title = orderno; string AUFK_KUNNR_AG = "";
+                string AUFK_KUNNR_AG = "";
                 this.exAgent.Open(this.TemplatePath);
                 this.exAgent.Company = strCompany; this.exAgent.strExcelFile = strExcelFile;
-                exAgent.CreateNewSheet(orderno + ".xls", this.Standard, title, version, AUFK_KUNNR_AG);
+                exAgent.CreateNewSheet(title + ".xls", this.Standard, title, version, AUFK_KUNNR_AG);
                 // The layout methods write to whichever sheet is current, so sheet 1 must be
                 // selected before they run.
                 exAgent.SetCurrentSheet(1);
